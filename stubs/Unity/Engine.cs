@@ -42,8 +42,8 @@ namespace UnityEngine
     public static class Screen
     {
         public static int sleepTimeout;
-        public static int width, height;
-        public static FullScreenMode fullScreenMode;
+        public static int width = 1920, height = 1080;
+        public static FullScreenMode fullScreenMode = FullScreenMode.FullScreenWindow;
 
         public static bool fullScreen => fullScreenMode != FullScreenMode.Windowed;
 
