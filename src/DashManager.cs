@@ -286,10 +286,6 @@ public class DashManager : MonoBehaviour
         loginPage.SetActive(true);
     }
 
-    /// <summary>
-    /// Does not clear funRollerCheckmark, so moving from FunRoller back to this game can leave two
-    /// checkmarks showing.
-    /// </summary>
     void OnLuckySpinSelected()
     {
         SoundManager.instance.PlayClick();
@@ -299,13 +295,12 @@ public class DashManager : MonoBehaviour
             luckySpinCheckmark.SetActive(true);
         if (luckySpin1Checkmark != null)
             luckySpin1Checkmark.SetActive(false);
+        if (funRollerCheckmark != null)
+            funRollerCheckmark.SetActive(false);
 
         Debug.Log("LuckySpin Selected");
     }
 
-    /// <summary>
-    /// Does not clear funRollerCheckmark either.
-    /// </summary>
     void OnLuckySpin1Selected()
     {
         SoundManager.instance.PlayClick();
@@ -315,6 +310,8 @@ public class DashManager : MonoBehaviour
             luckySpin1Checkmark.SetActive(true);
         if (luckySpinCheckmark != null)
             luckySpinCheckmark.SetActive(false);
+        if (funRollerCheckmark != null)
+            funRollerCheckmark.SetActive(false);
 
         Debug.Log("LuckySpin1 Selected");
     }
