@@ -9,17 +9,22 @@ using static Game;
 
 public class DashServerJobsTests
 {
-    [Fact]
-    public void RegistrationMakesAnAccountAndFillsTheDashboard()
+    static void Register(string email)
     {
-        ToDash();
-        string email = System.Guid.NewGuid().ToString("N") + "@x.io";
         Click("registerButton");
         Program.Type("mobileInput", "9876543210");
         Program.Type("emailInput", email);
         Program.Type("RegistrationPage/passwordInput", "secret1");
         Program.Type("confirmPasswordInput", "secret1");
         Click("RegistrationPage/registerButton");
+    }
+
+    [Fact]
+    public void RegistrationMakesAnAccountAndFillsTheDashboard()
+    {
+        ToDash();
+        string email = System.Guid.NewGuid().ToString("N") + "@x.io";
+        Register(email);
         bool typing = false;
         Assert.True(Until(() => (typing |= Text("coinsText") == "10") && Text("coinsText") == "1000"));
         Assert.True(typing);
@@ -29,19 +34,14 @@ public class DashServerJobsTests
         GS.instance.ClearLoginData();
         SceneManager.LoadScene("Dash");
         Player.Run(0.1f);
-        Click("registerButton");
-        Program.Type("mobileInput", "9876543210");
-        Program.Type("emailInput", email);
-        Program.Type("RegistrationPage/passwordInput", "secret1");
-        Program.Type("confirmPasswordInput", "secret1");
-        Click("RegistrationPage/registerButton");
+        Register(email);
         Assert.True(Until(() => Text("emailError") == "Email already exists!"));
     }
 
     [Fact]
     public void LoginKeepsTheTokenInMemoryAndConnectsTheSocket()
     {
-        var (acnumber, _) = LoggedIn();
+        LoggedIn();
         Assert.False(string.IsNullOrEmpty(GS.instance.loginData.token));
         Assert.False(File.Exists(Path.Combine(Application.persistentDataPath, "login.json")));
         Assert.True(Until(() => GS.instance.globalSocket?.Connected == true));

@@ -171,6 +171,7 @@ namespace UnityEngine
 
         static void Kill(GameObject go)
         {
+            if (go.destroyed) return;
             var tree = Tree(go).ToList();
             foreach (var c in tree.SelectMany(g => g.components))
             {
