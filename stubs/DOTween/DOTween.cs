@@ -140,15 +140,13 @@ namespace DG.Tweening
         public static Sequence Sequence() => new Sequence();
 
         /// <summary>Stops the tweens of that target; with complete they jump to their end first.</summary>
-        public static int Kill(object target, bool complete = false)
+        public static void Kill(object target, bool complete = false)
         {
-            var hit = playing.Where(t => Equals(t.target, target)).ToList();
-            foreach (var tween in hit)
+            foreach (var tween in playing.Where(t => Equals(t.target, target)).ToList())
             {
                 playing.Remove(tween);
                 if (complete) tween.Goto(tween.duration);
             }
-            return hit.Count;
         }
 
         internal static void Update(float deltaTime)
@@ -219,7 +217,7 @@ namespace DG.Tweening
                 return t => transform.localPosition = from + Vibration.Shake(t, vibrato, fadeOut) * strength;
             }) { eased = false };
 
-        public static int DOKill(this Transform transform, bool complete) => DOTween.Kill(transform, complete);
+        public static void DOKill(this Transform transform, bool complete) => DOTween.Kill(transform, complete);
     }
 }
 

@@ -17,7 +17,7 @@ namespace UnityEngine
         public static float time, deltaTime, timeScale = 1f;
     }
 
-    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
+    public enum NetworkReachability { NotReachable, ReachableViaLocalAreaNetwork }
 
     public static class Application
     {
@@ -37,7 +37,7 @@ namespace UnityEngine
         public const int NeverSleep = -1;
     }
 
-    public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
+    public enum FullScreenMode { FullScreenWindow, Windowed }
 
     public static class Screen
     {

@@ -29,7 +29,7 @@ namespace UnityEngine.Networking
 
     public class UnityWebRequest
     {
-        public enum Result { InProgress, Success, ConnectionError, ProtocolError }
+        public enum Result { Success, ConnectionError, ProtocolError }
 
         static readonly HttpClient client = new HttpClient();
         readonly string url, method;
@@ -69,7 +69,6 @@ namespace UnityEngine.Networking
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
             var operation = new UnityWebRequestAsyncOperation();
-            result = Result.InProgress;
             Task.Run(async () =>
             {
                 try
