@@ -171,7 +171,7 @@ ClearErrors();
         // Unique device ID
         string deviceId = SystemInfo.deviceUniqueIdentifier;
 
-        string jsonBody = "{\"acnumber\":\"" + EscapeJson(acnumber) + "\",\"password\":\"" + EscapeJson(password) + "\",\"deviceId\":\"21a0680314031861970519af6cd7fc76dfd87de4\"}";
+        string jsonBody = "{\"acnumber\":\"" + EscapeJson(acnumber) + "\",\"password\":\"" + EscapeJson(password) + "\",\"deviceId\":\"" + EscapeJson(deviceId) + "\"}";
 
         Debug.Log("Login Payload prepared for: " + acnumber);
         byte[] bodyRaw = System.Text.Encoding.UTF8.GetBytes(jsonBody);

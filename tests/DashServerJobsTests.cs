@@ -132,6 +132,9 @@ public class DashServerJobsTests
     {
         var (acnumber, _) = LoggedIn();
         Assert.True(Until(() => GS.instance.globalSocket?.Connected == true));
+        Server.Shared.Send(HttpMethod.Post, "api/users/login", null, "{\"acnumber\":\"" + acnumber + "\",\"password\":\"secret1\",\"deviceId\":\"" + SystemInfo.deviceUniqueIdentifier + "\"}");
+        Player.Run(0.5f);
+        Assert.False(Shows("ForceLogoutPopup(Clone)") || Shows("LoginPage"));
         Server.Shared.Send(HttpMethod.Post, "api/users/login", null, "{\"acnumber\":\"" + acnumber + "\",\"password\":\"secret1\",\"deviceId\":\"another\"}");
         Assert.True(Until(() => Shows("ForceLogoutPopup(Clone)")));
         Assert.Equal("LOG OUT IN 5...", Text("TimeInfoText (Legacy) (1)"));
