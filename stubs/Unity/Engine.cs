@@ -74,11 +74,10 @@ namespace UnityEngine
             Convert.ToHexString(SHA1.HashData(Encoding.UTF8.GetBytes(Environment.MachineName))).ToLowerInvariant();
     }
 
+    /// <summary>src/ only deletes a key and never writes one, so there is nothing to hold.</summary>
     public static class PlayerPrefs
     {
-        static readonly Dictionary<string, string> values = new Dictionary<string, string>();
-
-        public static void DeleteKey(string key) => values.Remove(key);
+        public static void DeleteKey(string key) { }
 
         public static void Save() { }
     }
