@@ -113,7 +113,7 @@ public class DashManager : MonoBehaviour
             yield break;
         }
 
-        UnityWebRequest www = UnityWebRequest.Get(URL);
+        using UnityWebRequest www = UnityWebRequest.Get(URL);
         www.SetRequestHeader("Authorization", "Bearer " + token);
 
         yield return www.SendWebRequest();
@@ -234,7 +234,7 @@ public class DashManager : MonoBehaviour
             yield break;
         }
         
-        UnityWebRequest www = UnityWebRequest.Delete(URL);
+        using UnityWebRequest www = UnityWebRequest.Delete(URL);
         www.SetRequestHeader("Authorization", "Bearer " + token);
 
         yield return www.SendWebRequest();
@@ -257,11 +257,11 @@ public class DashManager : MonoBehaviour
             
             if(www.error.Contains("timed out"))
             {
-                ShowTimeoutPopup();
+                ShowTimeoutPopup(DelateAccount);
             }
             else
             {
-                ShowTimeoutPopup();
+                ShowTimeoutPopup(DelateAccount);
             }
         }
         loaddingPage.SetActive(false);
@@ -350,14 +350,13 @@ public class DashManager : MonoBehaviour
 
         SceneManager.LoadScene("FunTarget");
     }
-    private void ShowTimeoutPopup()
+    private void ShowTimeoutPopup(System.Action retry = null)
     {
         GameObject popup = Instantiate(GS.instance.timeoutPopupPrefab, this.transform);
         TimeoutPopup tp = popup.GetComponent<TimeoutPopup>();
         tp.SetMessage("Request Timed Out!\nPlease check your internet and try again.");
-        // Retry always asks for the profile again, even when the popup was raised by a failed
-        // account delete.
-        tp.onRetry = () => { CallGetProfileAPI(GS.instance.loginData.token); }; 
+        // Retry repeats the failed request: the one passed in, else the profile load.
+        tp.onRetry = retry ?? (() => { CallGetProfileAPI(GS.instance.loginData.token); }); 
     }
     private void OnFunRollerSelected()
     {

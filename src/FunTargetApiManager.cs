@@ -95,7 +95,7 @@ public class FunTargetApiManager : MonoBehaviour
 
         byte[] bytes = Encoding.UTF8.GetBytes(jsonBody);
 
-        UnityWebRequest www = new UnityWebRequest(URL, "POST");
+        using UnityWebRequest www = new UnityWebRequest(URL, "POST");
         www.uploadHandler = new UploadHandlerRaw(bytes);
         www.downloadHandler = new DownloadHandlerBuffer();
 
@@ -209,7 +209,7 @@ public class FunTargetApiManager : MonoBehaviour
         }
 
         string URL = GS.instance.URL + GS.instance.URLEndPoint + "api/users/claim-winnings";
-        UnityWebRequest www = UnityWebRequest.PostWwwForm(URL, "");
+        using UnityWebRequest www = UnityWebRequest.PostWwwForm(URL, "");
         www.SetRequestHeader("Authorization", "Bearer " + token);
 
         yield return www.SendWebRequest();
@@ -250,7 +250,7 @@ public class FunTargetApiManager : MonoBehaviour
         }
 
         string URL = GS.instance.URL + "api/users/profile";
-        UnityWebRequest www = UnityWebRequest.Get(URL);
+        using UnityWebRequest www = UnityWebRequest.Get(URL);
         www.SetRequestHeader("Authorization", "Bearer " + token);
 
         yield return www.SendWebRequest();
@@ -290,7 +290,7 @@ public class FunTargetApiManager : MonoBehaviour
 
         string URL = GS.instance.URL + GS.instance.URLEndPoint + "api/users/winning-balance";
 
-        UnityWebRequest www = UnityWebRequest.Get(URL);
+        using UnityWebRequest www = UnityWebRequest.Get(URL);
         www.SetRequestHeader("Authorization", "Bearer " + token);
 
         yield return www.SendWebRequest();

@@ -310,21 +310,23 @@ public class GS : MonoBehaviour
     }
 
     /// <summary>
-    /// async void: callers do not wait, so the field is nulled only after the disconnect completes;
-    /// exceptions are caught here because they cannot reach the caller.
+    /// async void: callers do not wait, so the field is cleared before the await and a socket that
+    /// a new login connects meanwhile is kept; exceptions are caught here because they cannot reach
+    /// the caller.
     /// </summary>
     public async void DisconnectGlobalSocket()
     {
         try
         {
-            if (globalSocket != null)
+            SocketIOUnity socket = globalSocket;
+            if (socket != null)
             {
-                if (globalSocket.Connected)
-                {
-                    await globalSocket.DisconnectAsync();
-                }
-                globalSocket.Dispose();
                 globalSocket = null;
+                if (socket.Connected)
+                {
+                    await socket.DisconnectAsync();
+                }
+                socket.Dispose();
             }
         }
         catch (Exception e)

@@ -73,7 +73,7 @@ public class InternetAlertManager : MonoBehaviour
         // time.
         DOTween.Kill(this, false);
 
-        backgroundDimmer.DOFade(1f, fadeDuration);
+        backgroundDimmer.DOFade(1f, fadeDuration).SetTarget(this);
 
         popupPanel.localScale = Vector3.zero;
         reconnectButtonTransform.localScale = Vector3.zero;
@@ -93,7 +93,7 @@ public class InternetAlertManager : MonoBehaviour
                     .SetEase(Ease.OutQuart)
             )
             .AppendInterval(buttonAppearDelay)
-            .Join(
+            .Append(
                 reconnectButtonTransform
                     .DOScale(1f, buttonAppearDuration)
                     .SetEase(Ease.OutBack)
@@ -102,13 +102,14 @@ public class InternetAlertManager : MonoBehaviour
 
     public void HidePopup()
     {
-        // The hide tweens are not targeted at this object, so a later ShowPopup does not cancel
-        // them.
+        // The hide tweens are targeted at this object too, so a later ShowPopup cancels them.
         DOTween.Kill(this, false);
 
-        backgroundDimmer.DOFade(0f, fadeDuration);
+        backgroundDimmer.DOFade(0f, fadeDuration).SetTarget(this);
 
-        popupPanel.DOScale(0f, 0.22f).SetEase(Ease.InBack);
-        reconnectButtonTransform.DOScale(0f, 0.18f).SetEase(Ease.InBack);
+        popupPanel.DOScale(0f, 0.22f).SetEase(Ease.InBack).SetTarget(this);
+        // The tap's punch is stopped so it cannot scale the button back up after this shrink.
+        reconnectButtonTransform.DOKill(false);
+        reconnectButtonTransform.DOScale(0f, 0.18f).SetEase(Ease.InBack).SetTarget(this);
     }
 }

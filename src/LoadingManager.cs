@@ -37,8 +37,10 @@ public class LoadingManager : MonoBehaviour
 
     public void HideLoading()
     {
-        // Clearing the flag ends the AnimateDots loop at its next pass.
+        // The dot loop is stopped here, not left to see the cleared flag 0.4 s later, so a quick
+        // ShowLoading does not run a second loop beside it.
         loading = false;
+        StopAllCoroutines();
         loadingText.gameObject.SetActive(false);
     }
 

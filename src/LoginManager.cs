@@ -54,8 +54,8 @@ public class LoginManager : MonoBehaviour
     }
     void Update()
     {
-        // Only the keypad Enter key is handled here; the main Return key is not.
-        if (Input.GetKeyDown(KeyCode.KeypadEnter))
+        // Either Enter key, the keypad one or the main Return key, submits the login.
+        if (Input.GetKeyDown(KeyCode.KeypadEnter) || Input.GetKeyDown(KeyCode.Return))
         {
             OnEnterClicked();
         }
@@ -176,7 +176,7 @@ ClearErrors();
         Debug.Log("Login Payload prepared for: " + acnumber);
         byte[] bodyRaw = System.Text.Encoding.UTF8.GetBytes(jsonBody);
 
-        UnityWebRequest www = new UnityWebRequest(url, "POST");
+        using UnityWebRequest www = new UnityWebRequest(url, "POST");
         www.uploadHandler = new UploadHandlerRaw(bodyRaw);
         www.downloadHandler = new DownloadHandlerBuffer();
         www.SetRequestHeader("Content-Type", "application/json");

@@ -63,7 +63,7 @@ public class Manager : MonoBehaviour
 
         string URL = GS.instance.URL + "api/users/profile";
 
-        UnityWebRequest www = UnityWebRequest.Get(URL);
+        using UnityWebRequest www = UnityWebRequest.Get(URL);
         www.SetRequestHeader("Authorization", "Bearer " + token);
 
         yield return www.SendWebRequest();

@@ -144,9 +144,8 @@ public class QuitPopup : MonoBehaviour
         yesButtonTransform.localScale = Vector3.zero;
         noButtonTransform.localScale = Vector3.zero;
 
-        // With defaults, the panel bounces to 1.2 over 0.35 s and settles to 1 by 0.5 s. Join
-        // places the buttons at the start of the last appended item, the interval, so they scale
-        // in from 0.5 s to 0.75 s.
+        // With defaults, the panel bounces to 1.2 over 0.35 s and settles to 1 by 0.5 s. The
+        // buttons are appended after the interval, so they scale in from 0.65 s to 0.9 s.
         Sequence seq = DOTween.Sequence().SetTarget(this);
 
         // Popup bounce open
@@ -163,7 +162,7 @@ public class QuitPopup : MonoBehaviour
         seq.AppendInterval(buttonAppearDelay);
 
         // Buttons scale-in together
-        seq.Join(
+        seq.Append(
             yesButtonTransform.DOScale(1f, buttonAppearDuration)
                 .SetEase(Ease.OutBack)
         );

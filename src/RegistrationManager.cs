@@ -40,7 +40,7 @@ public class RegistrationManager : MonoBehaviour
     void Update()
     {
         // Enter key detection for Registration
-        if (Input.GetKeyDown(KeyCode.KeypadEnter))
+        if (Input.GetKeyDown(KeyCode.KeypadEnter) || Input.GetKeyDown(KeyCode.Return))
         {
             OnRegisterClicked();
         }
@@ -204,7 +204,7 @@ public class RegistrationManager : MonoBehaviour
         string jsonData = "{\"mobile\":\"" + EscapeJson(mobile) + "\",\"email\":\"" + EscapeJson(email) + "\",\"password\":\"" + EscapeJson(password) + "\",\"deviceId\":\"" + EscapeJson(uniqueId) + "\"}";
         byte[] bodyRaw = Encoding.UTF8.GetBytes(jsonData);
 
-        UnityWebRequest www = new UnityWebRequest(url, "POST");
+        using UnityWebRequest www = new UnityWebRequest(url, "POST");
         www.uploadHandler = new UploadHandlerRaw(bodyRaw);
         www.downloadHandler = new DownloadHandlerBuffer();
         www.SetRequestHeader("Content-Type", "application/json");

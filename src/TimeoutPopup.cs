@@ -33,6 +33,9 @@ public class TimeoutPopup : MonoBehaviour
 
         retryButton.onClick.AddListener(() =>
         {
+            // Disabled at the first tap so a second one before the popup is gone cannot retry
+            // again.
+            retryButton.interactable = false;
             retryButtonTransform.DOPunchScale(
                 new Vector3(punchScale, punchScale, 0), 0.25f, 8, 0.8f
             );
@@ -82,6 +85,8 @@ public class TimeoutPopup : MonoBehaviour
         backgroundDimmer.DOFade(0f, fadeDuration);
 
         panel.DOScale(0, 0.22f).SetEase(Ease.InBack);
+        // The retry punch is stopped so it cannot scale the button back up after this shrink.
+        retryButtonTransform.DOKill(false);
         retryButtonTransform.DOScale(0, 0.18f).SetEase(Ease.InBack);
         // Removed 0.25 s later, after the 0.22 s panel close.
         Destroy(gameObject, 0.25f);

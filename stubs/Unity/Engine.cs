@@ -61,7 +61,7 @@ namespace UnityEngine
         public int systemWidth = 1920, systemHeight = 1080;
     }
 
-    public enum KeyCode { Escape, F11, KeypadEnter }
+    public enum KeyCode { Escape, F11, KeypadEnter, Return }
 
     public static class Input
     {

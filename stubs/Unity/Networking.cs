@@ -27,7 +27,7 @@ namespace UnityEngine.Networking
 
     public class UnityWebRequestAsyncOperation : AsyncOperation { }
 
-    public class UnityWebRequest
+    public class UnityWebRequest : IDisposable
     {
         public enum Result { Success, ConnectionError, ProtocolError }
 
@@ -65,6 +65,13 @@ namespace UnityEngine.Networking
         }
 
         public void SetRequestHeader(string name, string value) => headers[name] = value;
+
+        /// <summary>Unity frees the native request and its handlers here; the handlers are dropped.</summary>
+        public void Dispose()
+        {
+            uploadHandler = null;
+            downloadHandler = null;
+        }
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {

@@ -177,5 +177,7 @@ namespace UnityEngine
     public class MonoBehaviour : Component
     {
         public void StartCoroutine(IEnumerator routine) => Player.StartCoroutine(this, routine);
+
+        public void StopAllCoroutines() => Player.StopCoroutines(this);
     }
 }

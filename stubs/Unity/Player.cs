@@ -64,6 +64,7 @@ namespace UnityEngine
 
             foreach (var r in routines.ToList())
             {
+                if (!routines.Contains(r)) continue;
                 if (!r.owner.gameObject.activeInHierarchy) routines.Remove(r);
                 else if (r.frame < frameCount && Time.time >= r.until && (r.steps.Current as AsyncOperation)?.isDone != false && !Step(r))
                     routines.Remove(r);
@@ -190,6 +191,8 @@ namespace UnityEngine
             var r = new Routine { owner = owner, steps = steps };
             if (Step(r)) routines.Add(r);
         }
+
+        internal static void StopCoroutines(MonoBehaviour owner) => routines.RemoveAll(r => r.owner == owner);
 
         static bool Step(Routine r)
         {
