@@ -64,10 +64,10 @@ public class LoginManager : MonoBehaviour
     {
         // Fields and errors are cleared every time the panel is shown, so returning from
         // registration never shows old input.
-        cleareFilds();
+        ClearFields();
         ClearErrors();
     }
-    void cleareFilds()
+    void ClearFields()
     {
         accountInput.text = "";
         passwordInput.text = "";

@@ -49,11 +49,11 @@ public class RegistrationManager : MonoBehaviour
     void OnEnable()
     {
         // Runs each time the page is shown, so coming back from login starts with a blank form.
-        cleareFilds();
+        ClearFields();
         ClearErrors();
     }
 
-    void cleareFilds()
+    void ClearFields()
     {
         mobileInput.text = "";
         emailInput.text = "";
