@@ -86,8 +86,8 @@ SoundManager.instance.PlayClick();
     void OnCloseClicked()
     {
         SoundManager.instance.PlayClick();
-QuitPopup quittingpage = Instantiate(GS.instance.quitPopup, transform);
-        quittingpage.isClose = true;
+QuitPopup popup = Instantiate(GS.instance.quitPopup, transform);
+        popup.isClose = true;
     }
 
 

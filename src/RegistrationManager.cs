@@ -217,9 +217,9 @@ public class RegistrationManager : MonoBehaviour
         {
             Debug.Log("✔ Registration Success");
             // Expects the LoginResult shape, with the token at data.accessToken.
-            LoginResult profile =
+            LoginResult result =
                         JsonUtility.FromJson<LoginResult>(www.downloadHandler.text);
-            string token = profile.data.accessToken;
+            string token = result.data.accessToken;
             Debug.Log("🔥 TOKEN received");
 
             // Saves the trimmed email with the token before the profile request starts.

@@ -18,10 +18,10 @@ public class SplashManager : MonoBehaviour
         }
         else
         {
-            GameObject popupCloneobja = Instantiate(GS.instance.InternetAlertPopup, transform);
+            GameObject popupClone = Instantiate(GS.instance.InternetAlertPopup, transform);
 
             InternetAlertManager alert =
-            popupCloneobja.GetComponent<InternetAlertManager>();
+            popupClone.GetComponent<InternetAlertManager>();
             // The reconnect path starts the same timed load as the online path.
             alert.OnReconnectSuccess = () =>
             {
