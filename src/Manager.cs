@@ -73,8 +73,7 @@ public class Manager : MonoBehaviour
             ProfileResponse res = JsonUtility.FromJson<ProfileResponse>(www.downloadHandler.text);
             // The response is not checked for null here. A success body without data.user throws,
             // and the balance is left unchanged.
-            float coin = res.data.user.coins;
-            UpdateScoreUI(coin);
+            UpdateScoreUI(res.data.user.coins);
         }
         else
         {
@@ -84,7 +83,7 @@ public class Manager : MonoBehaviour
 
     private void UpdateScoreUI(float amount)
     {
-        scoreText.text = "" + amount.ToString("0.00");
+        scoreText.text = amount.ToString("0.00");
     }
 
     // ================= TIMER FUNCTIONS =================
