@@ -205,7 +205,7 @@ public class GS : MonoBehaviour
         // Restores normal time in case a popup paused the game, so the loaded scene does not start
         // frozen.
         Time.timeScale = 1f;
-        UnityEngine.SceneManagement.SceneManager.LoadScene("Dash");
+        SceneManager.LoadScene("Dash");
     }
 
     // ---------------- GLOBAL SOCKET FOR ROOM TRACKING -----------------
@@ -287,7 +287,7 @@ public class GS : MonoBehaviour
                                 // Without a popup prefab the user still gets the server message as
                                 // a toast and is logged out at once.
                                 Debug.LogWarning("❌ forceLogoutPopupPrefab is NULL. Commencing instant logout fallback!");
-                                EasyUI.Toast.Toast.Show(data.message, 3f);
+                                Toast.Show(data.message, 3f);
                                 ExecuteForceLogout();
                             }
                         });
