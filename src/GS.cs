@@ -114,9 +114,9 @@ public class GS : MonoBehaviour
         return Application.internetReachability != NetworkReachability.NotReachable;
     }
 
-    public void ShowInternetAlert(Transform InternetAlertPopup)
+    public void ShowInternetAlert(Transform alertPopup)
     {
-        Instantiate(InternetAlertPopup, transform);
+        Instantiate(alertPopup, transform);
     }
 
     // ---------------- SAVE TOKEN -----------------
